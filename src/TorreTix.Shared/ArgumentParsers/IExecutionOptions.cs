@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Zenranix.Modeler.Utility;
+
+namespace Zenranix.TorreTix
+{
+    internal interface IExecutionOptions
+    {
+        void Check(IList<string> extraArgs);
+    }
+}

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using Zenranix.Modeler.Utility;
+
+namespace Zenranix.TorreTix
+{
+    internal interface IOptionsParser<T>
+    {
+        Option<T> Parse(IList<string> args);
+
+        void OutputDescription();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zenranix.TorreTix
+{
+	enum BuildTarget
+	{
+		Package,
+		Deploy,
+		SBOM
+	}
+}

@@ -1,0 +1,9 @@
+namespace Zenranix.TorreTix
+{
+	public enum ExecutionStatus
+	{
+		FinishedRestartRequired = 0,
+		FinishedNoRestartRequired,
+		Canceled
+	}
+}

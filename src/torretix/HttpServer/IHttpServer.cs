@@ -1,0 +1,6 @@
+namespace Zenranix.TorreTix.HttpServer;
+
+interface IHttpServer
+{
+	void Run(string address);
+}

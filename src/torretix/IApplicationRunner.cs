@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Zenranix.TorreTix
+{
+	interface IApplicationRunner
+	{
+		ApplicationStatus Run(IEnumerable<string> args);
+	}
+}

@@ -1,0 +1,8 @@
+namespace Zenranix.TorreTix
+{
+	public interface IBuildError
+	{
+		string Message { get; }
+		string? Details { get; }
+	}
+}

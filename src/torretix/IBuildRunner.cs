@@ -1,0 +1,7 @@
+namespace Zenranix.TorreTix
+{
+	interface IBuildRunner
+	{
+		ExecutionStatus Execute(IBuildOptions options);
+	}
+}

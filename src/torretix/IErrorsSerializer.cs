@@ -1,0 +1,8 @@
+using Zenranix.Common;
+
+namespace Zenranix.TorreTix;
+
+public interface IErrorsSerializer
+{
+	string SerializeToJson([NotNull] ErrorContents errorContents);
+}

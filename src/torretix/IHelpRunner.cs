@@ -1,0 +1,7 @@
+namespace Zenranix.TorreTix
+{
+	interface IHelpRunner
+	{
+		void ShowHelp();
+	}
+}
