@@ -12,7 +12,7 @@ namespace Zenranix.TorreTix
 
         static ApplicationContainerFactory()
         {
-            var assemblySource = new AssemblySource();
+            var assemblySource = new TorreTixAssemblySource();
             containerInstance = CreateContainer(assemblySource);
             InitializeModelerCore(assemblySource, containerInstance);
         }
@@ -22,14 +22,14 @@ namespace Zenranix.TorreTix
             return containerInstance;
         }
 
-        private static IContainer CreateContainer(AssemblySource assemblySource)
+        private static IContainer CreateContainer(TorreTixAssemblySource assemblySource)
         {
-            IContainer container = new ContainerFactory(new AssemblyTypesProvider(assemblySource)).CreateContainer();
+            IContainer container = new ContainerFactory(new TorreTixTypesProvider(assemblySource)).CreateContainer();
             ServiceLocator.Initialize(container);
             return container;
         }
 
-        private static void InitializeModelerCore(AssemblySource assemblySource, IContainer container)
+        private static void InitializeModelerCore(TorreTixAssemblySource assemblySource, IContainer container)
         {
             new ModelerCore(assemblySource, container.Resolve<IProjectManager>());
         }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Zenranix.Modeler.Utility;
 
-namespace Zenranix.TorreTix
+namespace Zenranix.CommandLine.Shared.Options
 {
     internal interface IOptionsParser<T>
     {

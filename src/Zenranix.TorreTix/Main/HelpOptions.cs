@@ -1,6 +1,6 @@
 using Zenranix.CommandLine.Shared.Options;
 using Zenranix.Modeler.Utility;
-using NDesk.Options;
+using Mono.Options;
 
 namespace Zenranix.TorreTix
 {

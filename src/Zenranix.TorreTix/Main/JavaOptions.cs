@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Zenranix.Common.Util;
 using Zenranix.CommandLine.Shared.Options;
 using Zenranix.Modeler.Utility;
-using NDesk.Options;
+using Mono.Options;
 
 namespace Zenranix.TorreTix
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using NDesk.Options;
+using Mono.Options;
 using Zenranix.Modeler.Utility;
 using Zenranix.Modeler.Utility.CommandLine;
 

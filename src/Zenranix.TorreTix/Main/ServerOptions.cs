@@ -3,7 +3,7 @@ using System.Linq;
 using Zenranix.Common.Util;
 using Zenranix.CommandLine.Shared.Options;
 using Zenranix.Modeler.Utility;
-using NDesk.Options;
+using Mono.Options;
 
 namespace Zenranix.TorreTix
 {

@@ -22,7 +22,7 @@ namespace Zenranix.TorreTix
 			this.helpRunner = helpRunner;
 
 			//configure logging
-			string logLevelStr = optionProvider.Options.GetOptionValue<LogLevelOption>();
+			string logLevelStr = optionProvider.Options.GetOptionValue<LogLevelOptionDefinition>();
 
 			if (!string.IsNullOrEmpty(logLevelStr))
 			{

@@ -1,7 +1,7 @@
 using Zenranix.CommandLine.Shared.Options;
 using Zenranix.Modeler.Core;
 using Zenranix.Modeler.Utility;
-using NDesk.Options;
+using Mono.Options;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zenranix.Modeler.Utility;
-using NDesk.Options;
+using Mono.Options;
+using Zenranix.CommandLine.Shared.Options;
+using Option = Zenranix.Modeler.Utility.Option;
 
 namespace Zenranix.TorreTix
 {

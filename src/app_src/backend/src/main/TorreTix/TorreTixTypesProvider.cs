@@ -7,9 +7,16 @@ namespace Zenranix.TorreTix
 
     internal class TorreTixTypesProvider : ITypesProvider
     {
+        private readonly IAssemblySource assemblySource;
+
+        public TorreTixTypesProvider(IAssemblySource assemblySource)
+        {
+            this.assemblySource = assemblySource;
+        }
+
         public IList<System.Type> GetTypes()
         {
-            return ModelerAssemblySource.GetPluginAssemblies().SelectMany(a => a.GetTypes()).ToList();
+            return assemblySource.GetAssemblies().SelectMany(a => a.GetTypes()).ToList();
         }
     }
 }

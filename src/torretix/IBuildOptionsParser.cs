@@ -1,0 +1,8 @@
+using Zenranix.CommandLine.Shared.Options;
+
+namespace Zenranix.TorreTix
+{
+	interface IBuildOptionsParser : IOptionsParser<IBuildOptions>
+	{
+	}
+}
