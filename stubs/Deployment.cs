@@ -81,21 +81,12 @@ namespace Zenranix.Modeler.Settings
         Java17
     }
 
-    public interface IConfiguration
-    {
-        string Name { get; }
-    }
+    public interface IConfiguration { }
 
+    /// <summary>The stand-in's builds take no settings from a configuration.</summary>
     public class Configuration : IConfiguration
     {
-        private Configuration(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
-
-        public static IConfiguration GetDefaultConfiguration(IProject project) => new Configuration("Default");
+        public static IConfiguration GetDefaultConfiguration(IProject project) => new Configuration();
     }
 }
 
@@ -284,6 +275,7 @@ namespace Zenranix.Modeler.Deployment
             AddDeploymentSteps(process, project, generateFullJavaDebugInfo);
             process.Steps.Add(new Step("Creating deployment package", progress =>
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(mdaFilePath));
                 File.Delete(mdaFilePath);
                 ZipFile.CreateFromDirectory(project.DeploymentDir, mdaFilePath);
                 progress.ReportMessage("Deployment package written to " + mdaFilePath);

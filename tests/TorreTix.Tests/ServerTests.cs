@@ -1,0 +1,95 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace TorreTix.Tests;
+
+public class ServerTests
+{
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    private static (HttpStatusCode Status, JObject Body) Post(HttpClient client, string path, string body)
+    {
+        var response = client.PostAsync(path, new StringContent(body, Encoding.UTF8, "application/json")).Result;
+        return (response.StatusCode, JObject.Parse(response.Content.ReadAsStringAsync().Result));
+    }
+
+    private static (System.Diagnostics.Process Server, HttpClient Client) Serve(TestApp app)
+    {
+        var port = FreePort();
+        var server = app.Start(null, app.J.Concat(new[] { "--serve", "--port=" + port }));
+        while (!server.StandardOutput.ReadLine().Contains("HTTP Server initialized.")) { }
+        return (server, new HttpClient { BaseAddress = new System.Uri($"http://localhost:{port}/") });
+    }
+
+    [Fact]
+    public void ServerBuildsUntilShutDown()
+    {
+        using var app = new TestApp();
+        var (server, client) = Serve(app);
+        using (server)
+        using (client)
+        {
+            var deploy = $"{{\"target\":\"deploy\",\"projectFilePath\":\"{app.MprPath}\"}}";
+            var first = Post(client, "build", deploy);
+            Assert.Equal(HttpStatusCode.OK, first.Status);
+            Assert.Equal("Success", (string)first.Body["status"]);
+            Assert.True((bool)first.Body["restartRequired"]);
+            Assert.False((bool)Post(client, "build", deploy).Body["restartRequired"]);
+
+            var mda = Path.Combine(app.Dir, "out.mda");
+            var package = Post(client, "build", $"{{\"target\":\"package\",\"projectFilePath\":\"{app.MprPath}\",\"mdaFilePath\":\"{mda}\"}}");
+            Assert.Equal("Success", (string)package.Body["status"]);
+            Assert.True(File.Exists(mda));
+
+            Assert.Equal("HTTP Server shut down successfully.", (string)Post(client, "shutdown", "").Body["message"]);
+            Assert.True(server.WaitForExit(10000));
+            Assert.Equal(0, server.ExitCode);
+        }
+    }
+
+    [Fact]
+    public void RequestErrorsAreAnswered()
+    {
+        using var app = new TestApp();
+        var (server, client) = Serve(app);
+        using (server)
+        using (client)
+        {
+            Assert.Equal(HttpStatusCode.BadRequest, client.GetAsync("build").Result.StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, Post(client, "other", "{}").Status);
+
+            var (status, body) = Post(client, "build", "not json");
+            Assert.Equal(HttpStatusCode.BadRequest, status);
+            Assert.NotEmpty(body["sampleRequestModels"]);
+
+            (status, body) = Post(client, "build", $"{{\"target\":\"foo\",\"projectFilePath\":\"{app.MprPath}\"}}");
+            Assert.Equal(HttpStatusCode.BadRequest, status);
+            Assert.Contains("Package, Deploy and SBOM", (string)body["message"]);
+
+            Assert.Equal(HttpStatusCode.BadRequest, Post(client, "build", "{\"target\":\"deploy\",\"projectFilePath\":\"app/App.mpr\"}").Status);
+            Assert.Equal(HttpStatusCode.BadRequest, Post(client, "build", $"{{\"target\":\"package\",\"projectFilePath\":\"{app.MprPath}\"}}").Status);
+
+            (status, body) = Post(client, "build", $"{{\"target\":\"deploy\",\"projectFilePath\":\"{Path.Combine(app.Dir, "Missing.mpr")}\"}}");
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Equal("Failure", (string)body["status"]);
+            Assert.Contains("does not exist", (string)body["problems"]["errors"][0]["message"]);
+
+            Post(client, "shutdown", "");
+            Assert.True(server.WaitForExit(10000));
+        }
+    }
+}
