@@ -75,6 +75,7 @@ public class ServerTests
             var (status, body) = Post(client, "build", "not json");
             Assert.Equal(HttpStatusCode.BadRequest, status);
             Assert.NotEmpty(body["sampleRequestModels"]);
+            Assert.Equal("The request body is not a valid JSON object.", (string)Post(client, "build", "").Body["message"]);
 
             (status, body) = Post(client, "build", $"{{\"target\":\"foo\",\"projectFilePath\":\"{app.MprPath}\"}}");
             Assert.Equal(HttpStatusCode.BadRequest, status);
@@ -88,8 +89,15 @@ public class ServerTests
             Assert.Equal("Failure", (string)body["status"]);
             Assert.Contains("does not exist", (string)body["problems"]["errors"][0]["message"]);
 
-            Post(client, "shutdown", "");
+            using (var raw = new TcpClient("localhost", client.BaseAddress.Port))
+            {
+                raw.GetStream().Write(Encoding.ASCII.GetBytes("POST /build HTTP/1.1\r\nHost: localhost\r\n\r\n"));
+                Assert.Contains("411", new StreamReader(raw.GetStream()).ReadLine());
+            }
+
+            Assert.Equal("HTTP Server shut down successfully.", (string)Post(client, "shutdown", "").Body["message"]);
             Assert.True(server.WaitForExit(10000));
+            Assert.Equal(0, server.ExitCode);
         }
     }
 }

@@ -96,9 +96,15 @@ public class HttpListener : IDisposable
 			response.OutputStream.Write(buf, 0, buf.Length);
 			RequestHandled?.Invoke(responseModel);
 		}
+		catch (Exception exception)
+		{
+			// The request has failed or was already answered by the listener: end it without taking the server down.
+			Console.WriteLine($"ERROR: {exception}");
+			response.Abort();
+		}
 		finally
 		{
-			response.OutputStream.Close();
+			response.Close();
 		}
 	}
 

@@ -75,7 +75,8 @@ internal class HttpServer : IHttpServer
 	{
 		using (var reader = new StreamReader(request.InputStream))
 		{
-			return JsonConvert.DeserializeObject<BuildRequestModel>(reader.ReadToEnd());
+			return JsonConvert.DeserializeObject<BuildRequestModel>(reader.ReadToEnd())
+				?? throw new JsonSerializationException("The request body is empty.");
 		}
 	}
 
