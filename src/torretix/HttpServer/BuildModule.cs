@@ -62,7 +62,7 @@ internal class BuildModule : IBuildModule
 
 		responseModel = status != ExecutionStatus.Canceled
 											 ? new SuccessResponseModel(status == ExecutionStatus.FinishedRestartRequired)
-											 : (BuildResponseModel)new BusyResponseModel();
+											 : new BusyResponseModel();
 
 		return CreateResult(HttpStatusCode.OK, responseModel);
 	}

@@ -37,10 +37,7 @@ namespace Zenranix.TorreTix
             SysCon.WriteLine("   v" + ModelerVersion.GetVersionWithBuildNumber());
             SysCon.WriteLine();
 
-            Assembly[] assemblies = Array.Empty<Assembly>();
-
-            int result = ProgramHelper.InitializeAndRun<IApplicationRunner>(a => (int)a.Run(args), assemblies);
-            return result;
+            return ProgramHelper.InitializeAndRun<IApplicationRunner>(a => (int)a.Run(args), Array.Empty<Assembly>());
         }
     }
 }
