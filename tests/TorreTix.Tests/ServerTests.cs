@@ -27,10 +27,10 @@ public class ServerTests
         return (response.StatusCode, JObject.Parse(response.Content.ReadAsStringAsync().Result));
     }
 
-    private static (System.Diagnostics.Process Server, HttpClient Client) Serve(TestApp app)
+    private static (System.Diagnostics.Process Server, HttpClient Client) Serve(TestApp app, params string[] options)
     {
         var port = FreePort();
-        var server = app.Start(null, app.J.Concat(new[] { "--serve", "--port=" + port }));
+        var server = app.Start(null, app.J.Concat(options).Concat(new[] { "--serve", "--port=" + port }));
         while (!server.StandardOutput.ReadLine().Contains("HTTP Server initialized.")) { }
         return (server, new HttpClient { BaseAddress = new System.Uri($"http://localhost:{port}/") });
     }
@@ -39,7 +39,7 @@ public class ServerTests
     public void ServerBuildsUntilShutDown()
     {
         using var app = new TestApp();
-        var (server, client) = Serve(app);
+        var (server, client) = Serve(app, "--log-level=Debug");
         using (server)
         using (client)
         {
@@ -55,9 +55,24 @@ public class ServerTests
             Assert.Equal("Success", (string)package.Body["status"]);
             Assert.True(File.Exists(mda));
 
+            // A failed full reload has closed the project, so the next deploy opens the file again.
+            void SetProjectUnit(string name)
+            {
+                using var connection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={app.MprPath};Pooling=False");
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = $"UPDATE Unit SET ContainmentName = '{name}' WHERE ContainerID IS NULL";
+                command.ExecuteNonQuery();
+            }
+            SetProjectUnit("x");
+            Assert.Equal("Failure", (string)Post(client, "build", deploy.Replace("}", ",\"forceFullDeployment\":true}")).Body["status"]);
+            SetProjectUnit("");
+            Assert.Equal("Success", (string)Post(client, "build", deploy).Body["status"]);
+
             Assert.Equal("HTTP Server shut down successfully.", (string)Post(client, "shutdown", "").Body["message"]);
             Assert.True(server.WaitForExit(10000));
             Assert.Equal(0, server.ExitCode);
+            Assert.EndsWith("NOT possible.", server.StandardOutput.ReadToEnd().Split('\n').Last(l => l.Contains("Updating running project")).TrimEnd());
         }
     }
 

@@ -89,6 +89,7 @@ namespace Zenranix.TorreTix
                 {
                     projectManager.RaiseProjectClosed(previousProject, false);
                     pluginManager.HandleProjectClosed(previousProject);
+                    previousProject = null;
                 }
 
                 logger.Debug("Updating running project NOT possible.");
